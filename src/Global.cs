@@ -71,7 +71,7 @@ namespace JaldeMex.SoftwareUpdate
 
             String userName = WindowsIdentity.GetCurrent().Name;
 
-            logConfig = logConfig.Enrich.WithProperty(StringTable.GetString21(), userName.Split('\\')[1], false);
+            logConfig = logConfig.Enrich.WithProperty(StringTable.GetString21(), userName.Substring(userName.LastIndexOf('\\') + 1), false);
             
             logConfig = logConfig.Enrich.WithMachineName();
             logConfig = logConfig.Enrich.WithProcessId();

@@ -120,7 +120,7 @@ namespace JaldeMex.SoftwareUpdate
 
                     for (j = 0; j < fullPathName.Count; j++)
                     {
-                        uint ret = VerifySignedFile.GetTrustResult(fullPathName[j], true);
+                        TrustResults ret = VerifySignedFile.GetTrustResult(fullPathName[j], true);
                         if (ret == 0x00000000)
                         {
                             // the binary is signed, but what about the signer, is that legit?

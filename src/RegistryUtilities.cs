@@ -309,9 +309,7 @@ namespace JaldeMex.SoftwareUpdate
 
                 if (!string.IsNullOrEmpty(proxyPort) && !string.IsNullOrEmpty(proxyAddress))
                 {
-                    // Format argument 0 is the port value and argument 1 is the address value, in
-                    // that order.
-                    proxyServer = string.Format(@"http://{0}:{1}", proxyPort, proxyAddress);
+                    proxyServer = string.Format(@"{0}:{1}", proxyAddress, proxyPort);
                 }
                 else if (!string.IsNullOrEmpty(proxyPort) && string.IsNullOrEmpty(proxyAddress))
                 {

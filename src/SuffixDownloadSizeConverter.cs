@@ -34,7 +34,6 @@ namespace JaldeMex.SoftwareUpdate
 
                 string[] suffix;
 
-                // Both branches use identical suffix arrays.
                 if (CultureInfo.CurrentCulture.Name.ToUpperInvariant() == "HU-HU")
                 {
                     // Hungarian culture
@@ -43,7 +42,7 @@ namespace JaldeMex.SoftwareUpdate
                 else
                 {
                     // Other
-                    suffix = new[] { "B/mp", "KB/mp", "MB/mp", "GB/mp", "TB/mp", "PB/mp", "EB/mp" };
+                    suffix = new[] { "B/s", "KB/s", "MB/s", "GB/s", "TB/s", "PB/s", "EB/s" };
                 }
 
                 if (bytes == 0)

@@ -4,6 +4,65 @@ using System.Runtime.InteropServices;
 #region Native wrapper of WinTrust for VerifyFile
 
 /// <summary>
+///  Which allocator owns a NativeBuffer
+/// </summary>
+internal enum NativeBufferMode
+{
+    HGlobal,
+    CoTaskMem
+}
+
+/// <summary>
+///  WINTRUST_DATA dwUIChoice
+/// </summary>
+internal enum UiOption : uint
+{
+    NONE = 2
+}
+
+/// <summary>
+///  WINTRUST_DATA fdwRevocationChecks
+/// </summary>
+internal enum TrustUiChoice : uint
+{
+    NONE = 0
+}
+
+/// <summary>
+///  WINTRUST_DATA dwUnionChoice
+/// </summary>
+internal enum UnionChoiceKind : uint
+{
+    FILE = 1
+}
+
+/// <summary>
+///  WINTRUST_DATA dwStateAction
+/// </summary>
+internal enum StateActionKind : uint
+{
+    IGNORE = 0
+}
+
+/// <summary>
+///  WINTRUST_DATA dwProvFlags
+/// </summary>
+[Flags]
+internal enum TrustProviderFlags : uint
+{
+    SAFER_FLAG = 0x00000100,
+    WTD_CACHE_ONLY_URL_RETRIEVAL = 0x00001000
+}
+
+/// <summary>
+///  WINTRUST_DATA dwUIContext
+/// </summary>
+internal enum UiContextKind : uint
+{
+    Execute = 0
+}
+
+/// <summary>
 ///  Owner of an unmanaged memory block, released on dispose
 /// </summary>
 internal sealed class NativeBuffer : IDisposable

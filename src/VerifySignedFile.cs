@@ -38,10 +38,10 @@ namespace JaldeMex.SoftwareUpdate
                         {
                             // With no connection no dialog is shown, and URL retrieval is limited
                             // to the local cache, so the check makes no network requests.
-                            wd.dwUIChoice = default(TrustUiChoice);
+                            wd.RevocationChecks = default(TrustUiChoice);
 
                             // Disallow sending network requests
-                            wd.dwProvFlags |= TrustProviderFlags.WTD_CACHE_ONLY_URL_RETRIEVAL;
+                            wd.ProviderFlags |= TrustProviderFlags.WTD_CACHE_ONLY_URL_RETRIEVAL;
                         }
                         IntPtr pGuid = (IntPtr)guidPtr;
                         IntPtr pWvtData = (IntPtr)wvtDataPtr;
