@@ -50,14 +50,14 @@ namespace JaldeMex.SoftwareUpdate
         /// <summary>Placeholder: a log file name.</summary>
         internal static string GetString24() => "StringTable24";
 
-        /// <summary>Placeholder: named by the comment in IntegrityCheckForUsedDlls.</summary>
-        internal static string GetString42() => "zstd.dll";
+        /// <summary>Placeholder: a library file name.</summary>
+        internal static string GetString42() => "StringTable42.dll";
 
         /// <summary>Placeholder: a SHA-256 placeholder, 64 hex digits.</summary>
         internal static string GetString43() => "0000000000000000000000000000000000000000000000000000000000000000";
 
-        /// <summary>Placeholder: named by the comment in IntegrityCheckForUsedDlls.</summary>
-        internal static string GetString44() => "apprepoproxy.dll";
+        /// <summary>Placeholder: a library file name.</summary>
+        internal static string GetString44() => "StringTable44.dll";
 
         /// <summary>Placeholder: a SHA-256 placeholder, 64 hex digits.</summary>
         internal static string GetString45() => "0000000000000000000000000000000000000000000000000000000000000000";
