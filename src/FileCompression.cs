@@ -42,7 +42,7 @@ namespace JaldeMex.SoftwareUpdate
             }
 
             destinationSecurity = File.GetAccessControl(destinationPath);
-            System.Security.Principal.SecurityIdentifier sid = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null);
+            System.Security.Principal.SecurityIdentifier sid = WindowsIdentity.GetCurrent().User;
 
             destinationSecurity.AddAccessRule(new FileSystemAccessRule(sid, FileSystemRights.FullControl, AccessControlType.Allow));
             File.SetAccessControl(destinationPath, destinationSecurity);

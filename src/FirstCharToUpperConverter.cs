@@ -20,7 +20,7 @@ namespace JaldeMex.SoftwareUpdate
         /// <returns>converted object</returns>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return FirstCharToUpper(value as string);
+            return value is string text && text.Length > 0 ? FirstCharToUpper(text) : value;
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace JaldeMex.SoftwareUpdate
             {
                 DirectorySecurity sRenravelLog = new DirectorySecurity();
                 System.Security.Principal.SecurityIdentifier sid = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null);
-                sRenravelLog.AddAccessRule(new FileSystemAccessRule(sid, FileSystemRights.FullControl, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow));
+                sRenravelLog.AddAccessRule(new FileSystemAccessRule(sid, FileSystemRights.Write | FileSystemRights.ReadAndExecute, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow));
                 Directory.SetAccessControl(sRenravelLogDirectory, sRenravelLog);
             }
             catch (Exception)
@@ -186,7 +186,7 @@ namespace JaldeMex.SoftwareUpdate
             Log.Information("Entry assembly path: " + entryAssembly?.Location);
             Log.Information("Exe Directory: " + GetExecutingAssemblyDirectory().PadRight(PAD_VALUE));
             Log.Information("Exe Version: " + entryAssembly?.GetName().Version.ToString().PadRight(PAD_VALUE));
-            Log.Information("File Version: " + FileVersionInfo.GetVersionInfo(entryAssembly?.Location).ProductVersion);
+            Log.Information("File Version: " + (entryAssembly == null ? null : FileVersionInfo.GetVersionInfo(entryAssembly.Location).ProductVersion));
             Log.Information("Current Directory: " + Environment.CurrentDirectory.PadRight(PAD_VALUE));
             Log.Information("Operating System: " + Environment.OSVersion.ToString().PadRight(PAD_VALUE));
             Log.Information("Product Name: " + RegistryUtilities.GetFriendlyOperatingSystemName().PadRight(PAD_VALUE));

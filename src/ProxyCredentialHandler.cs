@@ -33,8 +33,8 @@ namespace JaldeMex.SoftwareUpdate
         public static string ReadKey()
         {
             string key = string.Empty;
-            // IsPasswordSaved reads true after any ReadKey call, whether a key was found or not.
-            SetPasswordSaved(true);
+            // IsPasswordSaved reads true after a ReadKey call only when a key was found.
+            SetPasswordSaved(false);
             //try more times if it doesn't works: maybe credential is locked from another instance.
             const int Attempts = 10;
             // Up to 10 tries with 200 ms between failures, about 2 s at worst. A success breaks
@@ -68,6 +68,7 @@ namespace JaldeMex.SoftwareUpdate
                     // An empty password counts as a failure and is retried.
                     if (!String.IsNullOrEmpty(key))
                     {
+                        SetPasswordSaved(true);
                         break;
                     }
                 }

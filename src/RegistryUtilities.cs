@@ -41,10 +41,10 @@ namespace JaldeMex.SoftwareUpdate
 
             if (_renravel == null)
             {
-                // Type.GetTypeFromProgID returns null when the ProgID is not registered.
-                // Activator.CreateInstance throws on a null type, and that exception happens
-                // outside the try below.
-                _renravel = Activator.CreateInstance(Type.GetTypeFromProgID("Renravel_Client.Renravel_Client"));
+                // Type.GetTypeFromProgID returns null when the ProgID is not registered; then no
+                // instance is created and the check below logs it.
+                Type renravelType = Type.GetTypeFromProgID("Renravel_Client.Renravel_Client");
+                _renravel = renravelType == null ? null : Activator.CreateInstance(renravelType);
             }
 
             if (_renravel == null)

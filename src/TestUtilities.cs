@@ -5,6 +5,7 @@ using Serilog;
 using JaldeMex.RenravelBrick.DAD;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 
 namespace JaldeMex.SoftwareUpdate
 {
@@ -86,7 +87,10 @@ namespace JaldeMex.SoftwareUpdate
                 }
                 else
                 {
-                    AddBackupKey(hiveKey.CreateSubKey(Constants.OverrideRegistryKeyAppDataRenravel), server);
+                    using (RegistryKey createdKey = hiveKey.CreateSubKey(Constants.OverrideRegistryKeyAppDataRenravel))
+                    {
+                        AddBackupKey(createdKey, server);
+                    }
                 }
             }
         }
@@ -292,9 +296,14 @@ namespace JaldeMex.SoftwareUpdate
             {
                 if (parentKey != null)
                 {
-                    // This key handle is not disposed here.
-                    RegistryKey backupKey = parentKey.CreateSubKey(RegistryUtilities.RegistrySettingBackupName);
-                    CopyKey(parentKey.OpenSubKey(RegistryUtilities.RegistrySettingName), backupKey);
+                    using (RegistryKey backupKey = parentKey.CreateSubKey(RegistryUtilities.RegistrySettingBackupName),
+                        settingsKey = parentKey.OpenSubKey(RegistryUtilities.RegistrySettingName))
+                    {
+                        if (settingsKey != null)
+                        {
+                            CopyKey(settingsKey, backupKey);
+                        }
+                    }
                 }
             }
         }
@@ -306,11 +315,11 @@ namespace JaldeMex.SoftwareUpdate
                 using (RegistryKey hiveKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32),
                         parentKey = hiveKey.OpenSubKey(Constants.OverrideRegistryKeyAppDataRenravel, RegistryKeyPermissionCheck.ReadWriteSubTree))
                 {
-                    if (parentKey != null)
+                    if (parentKey != null && parentKey.GetSubKeyNames().Contains(RegistryUtilities.RegistrySettingBackupName))
                     {
                         // The live settings are deleted before the copy, so values added by a test
-                        // do not survive the restore.
-                        parentKey.DeleteSubKeyTree(RegistryUtilities.RegistrySettingName);
+                        // do not survive the restore; without a backup nothing is touched.
+                        parentKey.DeleteSubKeyTree(RegistryUtilities.RegistrySettingName, false);
                         CopyKey(parentKey.OpenSubKey(RegistryUtilities.RegistrySettingBackupName), parentKey.CreateSubKey(RegistryUtilities.RegistrySettingName));
                         // The backup is removed last, only after the copy succeeded; an exception
                         // earlier leaves it for another try.
@@ -353,7 +362,7 @@ namespace JaldeMex.SoftwareUpdate
             //Copy all the values
             foreach (string valueName in sourceKey.GetValueNames())
             {
-                object objValue = sourceKey.GetValue(valueName);
+                object objValue = sourceKey.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                 RegistryValueKind valKind = sourceKey.GetValueKind(valueName);
                 destinationKey.SetValue(valueName, objValue, valKind);
             }
@@ -361,12 +370,13 @@ namespace JaldeMex.SoftwareUpdate
             //Copy all the sub keys
             foreach (string subKeyName in sourceKey.GetSubKeyNames())
             {
-                RegistryKey sourceSubKey = sourceKey.OpenSubKey(subKeyName);
                 // CreateSubKey opens the key if it already exists, so copying onto an existing
                 // tree merges into it.
-                RegistryKey destSubKey = destinationKey.CreateSubKey(subKeyName);
-
-                CopyKey(sourceSubKey, destSubKey);
+                using (RegistryKey sourceSubKey = sourceKey.OpenSubKey(subKeyName),
+                    destSubKey = destinationKey.CreateSubKey(subKeyName))
+                {
+                    CopyKey(sourceSubKey, destSubKey);
+                }
             }
         }
 

@@ -51,6 +51,7 @@ namespace JaldeMex.SoftwareUpdate
                         Marshal.StructureToPtr(wd, pWvtData, true);
 
                         result = WinVerifyTrust(IntPtr.Zero, pGuid, pWvtData);
+                        wd.Dispose();
                     }
                 }
             }

@@ -66,6 +66,7 @@ namespace RenravelBrick.Tests
             ProxyCredentialHandler.Target = "RenravelBrick.Tests " + Guid.NewGuid();
             ProxyCredentialHandler.UserName = null;
             Assert.Equal(string.Empty, ProxyCredentialHandler.ReadKey());
+            Assert.False(ProxyCredentialHandler.IsPasswordSaved);
 
             ProxyCredentialHandler.UserName = "proxy";
             ProxyCredentialHandler.Password = Secure("in memory");
