@@ -121,7 +121,7 @@ namespace JaldeMex.SoftwareUpdate
                     for (j = 0; j < fullPathName.Count; j++)
                     {
                         TrustResults ret = VerifySignedFile.GetTrustResult(fullPathName[j], true);
-                        if (ret == 0x00000000)
+                        if (ret == TrustResults.Success)
                         {
                             // the binary is signed, but what about the signer, is that legit?
                             System.Security.Cryptography.X509Certificates.X509Certificate2 cert = VerifySignedFile.GetX509Certificate(fullPathName[j]);

@@ -13,7 +13,7 @@ namespace JaldeMex.SoftwareUpdate
 
         [DllImport("Wintrust", EntryPoint = "WinVerifyTrust", CharSet = CharSet.Unicode, SetLastError = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
-        static extern UInt32 WinVerifyTrust(IntPtr hWnd, IntPtr policyGUID, IntPtr pWinTrortUSTData);
+        static extern UInt32 WinVerifyTrust(IntPtr hWnd, IntPtr policyGUID, IntPtr pWinTrustData);
 
       
  
@@ -36,15 +36,15 @@ namespace JaldeMex.SoftwareUpdate
 
                         if (isCachedOnly)
                         {
-                            // With no connection no dialog is shown, and URL retrieval is limited
-                            // to the local cache, so the check makes no network requests.
-                            wd.RevocationChecks = default(TrustUiChoice);
+                            // With no connection revocation is not checked, and URL retrieval is
+                            // limited to the local cache, so the check makes no network requests.
+                            wd.RevocationChecks = default(RevocationChecksKind);
 
                             // Disallow sending network requests
                             wd.ProviderFlags |= TrustProviderFlags.WTD_CACHE_ONLY_URL_RETRIEVAL;
                         }
-                        IntPtr pGuid = (IntPtr)guidPtr;
-                        IntPtr pWvtData = (IntPtr)wvtDataPtr;
+                        IntPtr pGuid = guidPtr;
+                        IntPtr pWvtData = wvtDataPtr;
                         // Both structures are copied into unmanaged memory because the native call
                         // takes raw pointers, and the buffers must outlive the call.
                         Marshal.StructureToPtr(wintrust_action_generic_verify_v2, pGuid, true);

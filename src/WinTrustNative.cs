@@ -15,7 +15,7 @@ internal enum NativeBufferMode
 /// <summary>
 ///  WINTRUST_DATA dwUIChoice
 /// </summary>
-internal enum UiOption : uint
+internal enum UiChoiceKind : uint
 {
     NONE = 2
 }
@@ -23,7 +23,7 @@ internal enum UiOption : uint
 /// <summary>
 ///  WINTRUST_DATA fdwRevocationChecks
 /// </summary>
-internal enum TrustUiChoice : uint
+internal enum RevocationChecksKind : uint
 {
     NONE = 0
 }
@@ -116,7 +116,7 @@ internal sealed class NativeBuffer : IDisposable
 }
 
 /// <summary>
-///  Structure to call WinVeriyTrust
+///  Structure to call WinVerifyTrust
 /// </summary>
 [StructLayout(LayoutKind.Sequential)]
 internal struct TrustData : IDisposable
@@ -127,8 +127,8 @@ internal struct TrustData : IDisposable
 
         PolicyCallbackData = IntPtr.Zero;
         SipClientData = IntPtr.Zero;
-        UiChoice = UiOption.NONE;
-        RevocationChecks = TrustUiChoice.NONE;
+        UiChoice = UiChoiceKind.NONE;
+        RevocationChecks = RevocationChecksKind.NONE;
         UnionChoice = UnionChoiceKind.FILE;
         UnionPointer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(TrustFileInfo)));
         Marshal.StructureToPtr(fileInfo, UnionPointer, false);
@@ -161,9 +161,9 @@ internal struct TrustData : IDisposable
 
     public IntPtr SipClientData;
 
-    public UiOption UiChoice;
+    public UiChoiceKind UiChoice;
 
-    public TrustUiChoice RevocationChecks;
+    public RevocationChecksKind RevocationChecks;
 
     public UnionChoiceKind UnionChoice;
     public IntPtr UnionPointer;
@@ -176,7 +176,7 @@ internal struct TrustData : IDisposable
 } // TrustData
 
 /// <summary>
-///  Structure needed for WinVeriyTrust
+///  Structure needed for WinVerifyTrust
 /// </summary>
 [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 internal struct TrustFileInfo : IDisposable
