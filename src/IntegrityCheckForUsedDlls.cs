@@ -29,31 +29,31 @@ namespace JaldeMex.SoftwareUpdate
         {
             List<string> errorStringList = new List<string>();
 
-            string executingAssemblyDirectory = Assembly.GetExecutingAssembly().Location;
-            DirectoryInfo directoryInfo = new DirectoryInfo(executingAssemblyDirectory);
-            string executingAssemblyParentDirectory = directoryInfo.Parent.FullName;
+            string executingAssemblyPath = Assembly.GetExecutingAssembly().Location;
+            DirectoryInfo directoryInfo = new DirectoryInfo(executingAssemblyPath);
+            string executingAssemblyDirectory = directoryInfo.Parent.FullName;
 
-            if (!Directory.Exists(executingAssemblyParentDirectory) || !IntegrityCheckForBinareisDirectoryWithSign(executingAssemblyParentDirectory))
+            if (!Directory.Exists(executingAssemblyDirectory) || !IntegrityCheckForBinariesDirectoryWithSign(executingAssemblyDirectory))
             {
                 errorStringList.Add(invalidDllName);
             }
             else
             {
                 /* check zstd.dll and apprepoproxy.dll */            
-                Dictionary<string, string> duoDllArray;
-                duoDllArray = new Dictionary<string, string>();
-                duoDllArray.Add(StringTable.GetString42(), StringTable.GetString43());
-                duoDllArray.Add(StringTable.GetString44(), StringTable.GetString45());
+                Dictionary<string, string> dllHashes;
+                dllHashes = new Dictionary<string, string>();
+                dllHashes.Add(StringTable.GetString42(), StringTable.GetString43());
+                dllHashes.Add(StringTable.GetString44(), StringTable.GetString45());
 
-                foreach (KeyValuePair<string, string> item in duoDllArray)
+                foreach (KeyValuePair<string, string> item in dllHashes)
                 {
-                    string duoDllPath = executingAssemblyDirectory.Replace("RenravelBrick.dll", item.Key);
+                    string dllPath = executingAssemblyPath.Replace("RenravelBrick.dll", item.Key);
 
-                    if (File.Exists(duoDllPath))
+                    if (File.Exists(dllPath))
                     {
-                        if (!DownloadBrick.SharedCode.GenerateSha256FromFile.GenerateSha256(duoDllPath).Equals(item.Value, StringComparison.OrdinalIgnoreCase))
+                        if (!DownloadBrick.SharedCode.GenerateSha256FromFile.GenerateSha256(dllPath).Equals(item.Value, StringComparison.OrdinalIgnoreCase))
                         {
-                            errorStringList.Add(executingAssemblyDirectory.Replace("RenravelBrick.dll", item.Key));
+                            errorStringList.Add(executingAssemblyPath.Replace("RenravelBrick.dll", item.Key));
                         }
                     }
                 }
@@ -77,18 +77,18 @@ namespace JaldeMex.SoftwareUpdate
         /// <param name="targetDirectory">Target directory</param>
         /// <returns>true or false</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private static bool IntegrityCheckForBinareisDirectoryWithSign(string targetDirectory)
+        private static bool IntegrityCheckForBinariesDirectoryWithSign(string targetDirectory)
         {
-            List<string> fullPathName;
+            List<string> foundPathNames;
             int i;
             bool result = true;
 
-            fullPathName = new List<string>();
+            foundPathNames = new List<string>();
 
             if (Directory.Exists(targetDirectory))
             {
                 int j;
-                string fullPathname = string.Empty;
+                string foundPathName = string.Empty;
                 DirectoryInfo directoryInfo;
 
                 directoryInfo = new DirectoryInfo(targetDirectory);
@@ -97,34 +97,34 @@ namespace JaldeMex.SoftwareUpdate
                 {
                     foreach (FileInfo fi in directoryInfo.GetFiles(StringTable.GetString47(), SearchOption.AllDirectories))
                     {
-                        fullPathname = Path.Combine(fi.DirectoryName, fi.Name);
-                        if (!fullPathName.Contains(fullPathname))
+                        foundPathName = Path.Combine(fi.DirectoryName, fi.Name);
+                        if (!foundPathNames.Contains(foundPathName))
                         {
-                            fullPathName.Add(fullPathname);
+                            foundPathNames.Add(foundPathName);
                         }
                     }
 
-                    if (FullPathName.Count != fullPathName.Count)
+                    if (FullPathName.Count != foundPathNames.Count)
                     {
-                        fullPathName.Sort();
+                        foundPathNames.Sort();
                         FullPathName.Sort();
-                        for (i = 0; i < fullPathName.Count; i++)
+                        for (i = 0; i < foundPathNames.Count; i++)
                         {
-                            if (!FullPathName.Contains(fullPathName[i]))
+                            if (!FullPathName.Contains(foundPathNames[i]))
                             {
-                                invalidDllName = fullPathName[i];
+                                invalidDllName = foundPathNames[i];
                                 result = false;
                             }
                         }
                     }
 
-                    for (j = 0; j < fullPathName.Count; j++)
+                    for (j = 0; j < foundPathNames.Count; j++)
                     {
-                        TrustResults ret = VerifySignedFile.GetTrustResult(fullPathName[j], true);
+                        TrustResults ret = VerifySignedFile.GetTrustResult(foundPathNames[j], true);
                         if (ret == TrustResults.Success)
                         {
                             // the binary is signed, but what about the signer, is that legit?
-                            System.Security.Cryptography.X509Certificates.X509Certificate2 cert = VerifySignedFile.GetX509Certificate(fullPathName[j]);
+                            System.Security.Cryptography.X509Certificates.X509Certificate2 cert = VerifySignedFile.GetX509Certificate(foundPathNames[j]);
                             string cert_hash = cert.GetCertHashString().ToLowerInvariant();
                             string cert_pubkey = cert.GetPublicKeyString().ToLowerInvariant();
                             if (WhiteListDlls.DllMappings.ContainsKey(cert_hash) &&
@@ -134,14 +134,14 @@ namespace JaldeMex.SoftwareUpdate
                             }
                             else
                             {
-                                invalidDllName = Path.GetFileName(fullPathName[j]);
+                                invalidDllName = Path.GetFileName(foundPathNames[j]);
                                 result = false;
                                 break;
                             }
                         }
                         else
                         {
-                            invalidDllName = Path.GetFileName(fullPathName[j]);
+                            invalidDllName = Path.GetFileName(foundPathNames[j]);
                             result = false;
                             break;
                         }
@@ -169,9 +169,9 @@ namespace JaldeMex.SoftwareUpdate
 
             for (int i = 0; i < WhiteListDlls.AllowedDlls.Count; i++)
             {
-                string tmp = targetDirectory + WhiteListDlls.AllowedDlls[i];
-                FullPathName.Add(tmp);
-                if (!File.Exists(tmp))
+                string allowedDllPath = targetDirectory + WhiteListDlls.AllowedDlls[i];
+                FullPathName.Add(allowedDllPath);
+                if (!File.Exists(allowedDllPath))
                 {
                     invalidDllName = WhiteListDlls.AllowedDlls[i];
                     return false;
