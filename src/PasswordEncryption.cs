@@ -23,9 +23,9 @@ namespace JaldeMex.SoftwareUpdate
                 {
                     // The salt is reloaded on every call, so Protect and Unprotect use the same
                     // entropy. A mismatch makes Unprotect throw, and the result is empty.
-                    GetDataPotectionScope();
+                    ReloadSalt();
 
-                    byte[] base64DecriptedData = Convert.FromBase64String(encryptedText);
+                    byte[] encryptedData = Convert.FromBase64String(encryptedText);
                     // An empty salt passes null entropy. Both directions follow the same rule, so
                     // their entropy stays in step.
                     byte[] entropy = String.IsNullOrEmpty(_salt)
@@ -36,10 +36,10 @@ namespace JaldeMex.SoftwareUpdate
 
                     // A wrong user or wrong entropy throws here. The catch below logs it and
                     // leaves the result empty.
-                    byte[] protectedData = ProtectedData.Unprotect(base64DecriptedData, entropy, DataProtectionScope.CurrentUser);
+                    byte[] clearData = ProtectedData.Unprotect(encryptedData, entropy, DataProtectionScope.CurrentUser);
 
-                    char[] passWordChars = System.Text.Encoding.UTF8.GetChars(protectedData);
-                    Array.Clear(protectedData, 0, protectedData.Length);
+                    char[] passWordChars = System.Text.Encoding.UTF8.GetChars(clearData);
+                    Array.Clear(clearData, 0, clearData.Length);
 
                     foreach (char c in passWordChars)
                     {
@@ -61,7 +61,7 @@ namespace JaldeMex.SoftwareUpdate
 
         }
 
-        private static void GetDataPotectionScope()
+        private static void ReloadSalt()
         {
             // _salt is cached 
             _salt = ProxyCredentialHandler.ReadKey();
@@ -113,7 +113,7 @@ namespace JaldeMex.SoftwareUpdate
 
             try
             {
-				GetDataPotectionScope();
+				ReloadSalt();
 				
                 //Use Salt for encrypting
                 byte[] encryptSalt = String.IsNullOrEmpty(_salt) ? null : System.Text.Encoding.UTF8.GetBytes(_salt);
@@ -121,7 +121,7 @@ namespace JaldeMex.SoftwareUpdate
                 char[] clearTextUniCharArray = System.Text.Encoding.Unicode.GetChars(clearTextByteArray);
                 //Clear parameter used for file encoding or encryption
                 Array.Clear(clearTextByteArray, 0, clearTextByteArray.Length); 
-                //Convert to UTF8Encryoding
+                //Convert to UTF8 encoding
                 byte[] utf8ClearTxtByteArray = System.Text.Encoding.UTF8.GetBytes(clearTextUniCharArray);        
 
                 byte[] encryptData = ProtectedData.Protect(utf8ClearTxtByteArray, 
