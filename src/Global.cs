@@ -198,10 +198,10 @@ namespace JaldeMex.SoftwareUpdate
 
             try
             {
-                using (RenravelConnect Renravel = new RenravelConnect())
+                using (RenravelConnect renravel = new RenravelConnect())
                 {
-                    Log.Information("Probe ClientId: " + Renravel.ClientId.PadRight(PAD_VALUE));
-                    Log.Information("DAD Version: " + Renravel.Version.PadRight(PAD_VALUE));
+                    Log.Information("Probe ClientId: " + renravel.ClientId.PadRight(PAD_VALUE));
+                    Log.Information("DAD Version: " + renravel.Version.PadRight(PAD_VALUE));
                 }
 
             }

@@ -20,7 +20,7 @@ namespace JaldeMex.SoftwareUpdate
     /// </summary>
     public static class InternetUtilities
     {
-        private static RenravelConnect proxyCache = null;
+        private static RenravelConnect renravelConnect = null;
 
         /// <summary>
         /// This method provides the google reachability status.
@@ -223,14 +223,14 @@ namespace JaldeMex.SoftwareUpdate
 
             try
             {
-                if (proxyCache == null)
+                if (renravelConnect == null)
                 {
-                    proxyCache = new RenravelConnect();
+                    renravelConnect = new RenravelConnect();
                 }
 
                 Guid productGuid = new Guid(StringTable.GetString69()); 
 
-                Collection<IRenravelUpdate> renravelServerResponse = proxyCache.GetUpdates(productGuid, StringTable.GetString70(), server, new CultureInfo("en-US"));
+                Collection<IRenravelUpdate> renravelServerResponse = renravelConnect.GetUpdates(productGuid, StringTable.GetString70(), server, new CultureInfo("en-US"));
                 if (renravelServerResponse.Count == 1)
                 {
                     isPossible = true;
@@ -261,8 +261,8 @@ namespace JaldeMex.SoftwareUpdate
         { 
             try
             { 
-                    var OriginalProtocol = ServicePointManager.SecurityProtocol;
-                    Log.Information("OriginalProtocol: " + OriginalProtocol);
+                    var originalProtocol = ServicePointManager.SecurityProtocol;
+                    Log.Information("OriginalProtocol: " + originalProtocol);
                     ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
                     Log.Information("ActualProtocol: " + ServicePointManager.SecurityProtocol);
             }

@@ -243,10 +243,10 @@ namespace JaldeMex.SoftwareUpdate
             var result = string.Empty;
             using (var sha256 = new SHA256Managed())
             {
-                var hash1 = sha256.ComputeHash(data);
-                var sb = new StringBuilder(hash1.Length * 2);
+                var hash = sha256.ComputeHash(data);
+                var sb = new StringBuilder(hash.Length * 2);
 
-                foreach (var b in hash1)
+                foreach (var b in hash)
                 {
                     sb.Append(b.ToString("x2"));
                 }
@@ -588,13 +588,13 @@ namespace JaldeMex.SoftwareUpdate
             {
                 // Uses the process's default registry view, unlike the helpers above, which force
                 // a view.
-                using (var installed_versions = Registry.LocalMachine.OpenSubKey(path))
+                using (var key = Registry.LocalMachine.OpenSubKey(path))
                 {
-                    if (installed_versions != null)
+                    if (key != null)
                     {
                         // A value that is not a string throws InvalidCastException. It is caught
                         // and logged, and empty is returned.
-                        result = (string) installed_versions.GetValue(value);
+                        result = (string) key.GetValue(value);
 
                         if (result == null)
                         {
@@ -622,11 +622,11 @@ namespace JaldeMex.SoftwareUpdate
             string result = string.Empty;
             try
             {
-                using (var installed_versions = Registry.CurrentUser.OpenSubKey(path))
+                using (var key = Registry.CurrentUser.OpenSubKey(path))
                 {
-                    if (installed_versions != null)
+                    if (key != null)
                     {
-                        result = (string) installed_versions.GetValue(value);
+                        result = (string) key.GetValue(value);
 
                         if (result == null)
                         {
